@@ -720,7 +720,7 @@ public class HashCheck : MonoBehaviour {
                 overallProgressBarParent.SetActive(true);
                 long totalDownloadSize = totalBitsToGets;
                 if (totalDownloadSize > 0) {
-                    Math.Round((((float)totalBitsGotten + (float)currentBits) / totalDownloadSize) * 100).ToString();
+                    overallProgressText.text = Math.Round((((float)totalBitsGotten + (float)currentBits) / totalDownloadSize) * 100).ToString() + "%";
                 }
 
                 if (filewww.downloadProgress < (float)1 && currentFile != "") {
