@@ -80,7 +80,7 @@ public static class Scenes {
         prefabs.SetActive(false);
         var popups = make("PopupManager", null, typeof(PopupManager)).GetComponent<PopupManager>();
         popups.textHighlightColor = new Color(1, 0.2f, 0);
-        popups.popupPanel = make("popupPanel", null, typeof(Image), typeof(Animator));
+        popups.popupPanel = make("popupPanel", null, typeof(Animator));
         popups.popupPanel.SetActive(false);
         popups.textWidget = text("textWidget", popups.popupPanel.transform, "");
         popups.inputWidget = input("inputWidget", popups.popupPanel.transform, "");
@@ -107,7 +107,7 @@ public static class Scenes {
     }
 
     static Button button(string name, Transform parent, string label, string labelName = "Text") {
-        var b = make(name, parent, typeof(Image), typeof(Button)).GetComponent<Button>();
+        var b = make(name, parent, typeof(Button)).GetComponent<Button>();
         text(labelName, b.transform, label);
         return b;
     }

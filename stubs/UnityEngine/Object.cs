@@ -27,9 +27,7 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
-        public static T Instantiate<T>(T original) where T : Object => (T)original.clone();
-
-        internal virtual Object clone() => throw new NotSupportedException("Instantiate takes a GameObject here");
+        public static GameObject Instantiate(GameObject original) => original.copy(original.name + "(Clone)");
 
         // Takes effect at the end of the frame.
         public static void Destroy(Object obj) => PlayerLoop.destroyQueue.Add(obj);
@@ -92,10 +90,8 @@ namespace UnityEngine
             return component;
         }
 
-        internal override Object clone() => copy(name + "(Clone)");
-
         // Copies the whole hierarchy; each component copies itself (a Button gets a fresh click event).
-        GameObject copy(string copyName)
+        internal GameObject copy(string copyName)
         {
             var go = new GameObject(copyName, transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes) { active = active };
             go.transform.position = transform.position;
@@ -116,7 +112,7 @@ namespace UnityEngine
             {
                 child.gameObject.destroy();
             }
-            transform.SetParent(null);
+            transform.SetParent(null, false);
             destroyed = true;
             scene.Remove(this);
         }
@@ -146,8 +142,6 @@ namespace UnityEngine
         public Transform parent { get; private set; }
 
         public Vector3 position { get; set; }
-
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
