@@ -30,7 +30,7 @@ namespace UnityEngine
         public static GameObject Instantiate(GameObject original) => original.copy(original.name + "(Clone)");
 
         // Takes effect at the end of the frame.
-        public static void Destroy(Object obj) => PlayerLoop.destroyQueue.Add(obj);
+        public static void Destroy(GameObject obj) => PlayerLoop.destroyQueue.Add(obj);
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
@@ -126,7 +126,7 @@ namespace UnityEngine
 
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
-        internal override bool isDestroyed => destroyed || gameObject.isDestroyed;
+        internal override bool isDestroyed => gameObject.isDestroyed;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 

@@ -13,7 +13,7 @@ namespace UnityEngine
         const BindingFlags anyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<(MonoBehaviour owner, string method, float due)> invokes = new List<(MonoBehaviour, string, float)>();
-        internal static readonly List<Object> destroyQueue = new List<Object>();
+        internal static readonly List<GameObject> destroyQueue = new List<GameObject>();
         internal static readonly Stopwatch clock = Stopwatch.StartNew();
 
         public static bool quitRequested { get; internal set; }
@@ -72,17 +72,9 @@ namespace UnityEngine
             {
                 animator.update();
             }
-            foreach (Object obj in destroyQueue.ToList())
+            foreach (GameObject go in destroyQueue.ToList())
             {
-                if (obj is GameObject go)
-                {
-                    go.destroy();
-                }
-                else if (obj is Component component)
-                {
-                    component.destroyed = true;
-                    component.gameObject.components.Remove(component);
-                }
+                go.destroy();
             }
             destroyQueue.Clear();
         }
