@@ -121,7 +121,7 @@ public class HashCheck : MonoBehaviour {
 
     IEnumerator getBaseUrl() {
         debugLog("Getting Base URL");
-        UnityWebRequest www = UnityWebRequest.Get("http://launcher.example/utest/tgo/basedir.php");
+        UnityWebRequest www = UnityWebRequest.Get("https://launcher.example/utest/tgo/basedir.php");
         www.timeout = 10;
         yield return www.SendWebRequest();
 
@@ -393,6 +393,9 @@ public class HashCheck : MonoBehaviour {
 
     void hashChecker() {
         installerMode = "checking hash";
+        totalBitsToGets = 0;
+        totalBitsGotten = 0;
+        errors = 0;
         filesFailed = new Dictionary<string, Tuple<string, long>>();
         success = new List<string>();
 
@@ -486,6 +489,9 @@ public class HashCheck : MonoBehaviour {
                             filesToDownload.Remove(filesToDownload[0]);
                         } else {
                             debugLog("Downloading Files - Hash check failed on file (" + filesToDownload[0] + ")");
+                            if (!filewww.isNetworkError && !filewww.isHttpError) {
+                                errors++;
+                            }
                             filesFailed[filesToDownload[0]] = Tuple.Create(filesFromHashfile[filesToDownload[0]].Item1, filesFromHashfile[filesToDownload[0]].Item2);
                         }
                     }
@@ -495,7 +501,7 @@ public class HashCheck : MonoBehaviour {
                 }
             }
         }
-        if (errors >= 5) {
+        if (errors > 5) {
             debugLog("Downloading Files - Unable to reach file (" + filesToDownload[0] + ")");
             noInternet = true;
             installerMode = "no internet";
@@ -686,7 +692,7 @@ public class HashCheck : MonoBehaviour {
                 setUI("blank");
                 StartCoroutine(checkPatreonEmail());
                 Thread.Sleep(10);
-            } else if (installerMode == "download hash") {
+            } else if (installerMode == "download hash" && baseURL != "") {
                 Debug.Log("DOWNLOAD HASH");
                 setUI("blank");
                 StartCoroutine(downloadHash());
@@ -695,12 +701,14 @@ public class HashCheck : MonoBehaviour {
                 Debug.Log("READ HASH");
                 setUI("read hash");
                 hashReaderThread = new Thread(new ThreadStart(hashReader));
+                installerMode = "reading hash";
                 hashReaderThread.Start();
                 Thread.Sleep(10);
             } else if (installerMode == "check hash" && baseURL != "") {
                 Debug.Log("CHECK HASH");
                 setUI("check hash");
                 hashCheckerThread = new Thread(new ThreadStart(hashChecker));
+                installerMode = "checking hash";
                 hashCheckerThread.Start();
                 Thread.Sleep(10);
             } else if (installerMode == "download files" && baseURL != "") {

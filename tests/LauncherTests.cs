@@ -86,6 +86,17 @@ public class LauncherTests : SceneTest {
     }
 
     [Fact]
+    public void AServerFileThatDoesNotMatchItsListedHashEndsTheDownloadWithTheError() {
+        File.WriteAllText("user.dat", "FREE\n");
+        load("launcher");
+        until(() => File.Exists("hashfile.txt"));
+        File.WriteAllText(Path.Combine(content, "1.0", "data", "level1.txt"), "changed on the server");
+        untilShown("networkErrorText");
+        Assert.Contains(@"Hash check failed on file (.\data\level1.txt)", log());
+        Assert.False(File.Exists("hc.dat"));
+    }
+
+    [Fact]
     public void AnInstalledAndCheckedVersionIsReadyWithoutDownloading() {
         installed("1.0");
         load("launcher");

@@ -3,8 +3,8 @@
  * numbered buttons are rebuilt by each Show call through PreparePopup and AddButton, and a context
  * panel of sprite buttons moved to a given RectTransform. Opening a panel sets its animator's open
  * flag. Closing clears the flag, and a coroutine deactivates the object once the Closed state is
- * reached. A button click hides its panel and then calls whichever callback the latest Show call
- * stored, passing either the button index or the input text.
+ * reached. A button click hides its panel and then calls the callback that its panel's latest Show
+ * call stored, passing either the button index or the input text.
  */
 using System;
 using UnityEngine;
@@ -54,10 +54,10 @@ namespace Elnovex
         protected RectTransform contextPopupAnchor; //the anchor in the context canvas that the context popup will be placed relative to (in screen space, that is at the mouse position when a context popup is summoned)
 
         /// <summary>
-        /// Both panels share this field, and every Show call overwrites it, so whichever popup was
-        /// shown last decides who receives index presses.
+        /// Every main popup's Show call overwrites it; context popups keep their own.
         /// </summary>
         protected UnityAction<int> callbackMethod;  //the method that will handle button presses on the popup
+        protected UnityAction<int> contextCallbackMethod;  //the method that will handle button presses on the context popup
         /// <summary>
         /// Set only for input popups; when it is non-null, ButtonPressed sends the field's text and
         /// skips callbackMethod entirely.
@@ -168,10 +168,7 @@ namespace Elnovex
             OpenPanel(contextPopupPanel);
 
             //bind callback method
-            inputCallbackMethod = null;
-            // This replaces any callback that a main popup had stored, since both panels share the
-            // field.
-            this.callbackMethod = callbackMethod;
+            contextCallbackMethod = callbackMethod;
         }
         public void HideContextPopup()
         {
@@ -374,9 +371,9 @@ namespace Elnovex
             HideContextPopup();
 
             //just invoke callback method if avail
-            if (callbackMethod != null)
+            if (contextCallbackMethod != null)
             {
-                callbackMethod(buttonIndex);
+                contextCallbackMethod(buttonIndex);
             }
         }
     }
