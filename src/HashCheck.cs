@@ -66,9 +66,9 @@ public class HashCheck : MonoBehaviour {
     private List<string> filesToDownload = new List<string>();
     private List<string> success = new List<string>();
     private int total = 0;
-    private long totalBitsToGets = 0;
-    private long totalBitsGotten = 0;
-    private long currentBits = 0;
+    private long totalBytesToGet = 0;
+    private long totalBytesGotten = 0;
+    private long currentBytes = 0;
     private int FileDownloaderStatus = 0;
     private int errors = 0;
 
@@ -99,9 +99,9 @@ public class HashCheck : MonoBehaviour {
     private UnityWebRequest filewww;
 
     private void debugLog(string textString) {
-        StreamWriter debugLogTextboxSW = new StreamWriter("debug.log", true);
-        debugLogTextboxSW.WriteLine(DateTime.Now.ToString() + " : " + installerMode + " : " + textString);
-        debugLogTextboxSW.Close();
+        StreamWriter debugLogSW = new StreamWriter("debug.log", true);
+        debugLogSW.WriteLine(DateTime.Now.ToString() + " : " + installerMode + " : " + textString);
+        debugLogSW.Close();
     }
 
     void addListeners() {
@@ -182,10 +182,10 @@ public class HashCheck : MonoBehaviour {
     IEnumerator checkPatreonEmailStart() {
         debugLog("Checking Email (START)");
         if (File.Exists("ver.dat")) {
-            StreamReader hcfStreamReader = new StreamReader("ver.dat");
-            localVersion = hcfStreamReader.ReadToEnd();
+            StreamReader localVersionDatSR = new StreamReader("ver.dat");
+            localVersion = localVersionDatSR.ReadToEnd();
             debugLog("Checking Email (START) - current version " + localVersion);
-            hcfStreamReader.Close();
+            localVersionDatSR.Close();
         }
 
         UnityWebRequest www = UnityWebRequest.Get("https://cdn.example/check/tgo/hnltc.php?eacnlt=" + UnityWebRequest.EscapeURL(email.Trim()));
@@ -393,8 +393,8 @@ public class HashCheck : MonoBehaviour {
 
     void hashChecker() {
         installerMode = "checking hash";
-        totalBitsToGets = 0;
-        totalBitsGotten = 0;
+        totalBytesToGet = 0;
+        totalBytesGotten = 0;
         errors = 0;
         filesFailed = new Dictionary<string, Tuple<string, long>>();
         success = new List<string>();
@@ -412,12 +412,12 @@ public class HashCheck : MonoBehaviour {
                         } else {
                             debugLog("Checking Hash - File Failed (" + entry.Key.ToString() + ")");
                             filesFailed[entry.Key.ToString()] = Tuple.Create(entry.Value.Item1, entry.Value.Item2);
-                            totalBitsToGets += (long)entry.Value.Item2;
+                            totalBytesToGet += (long)entry.Value.Item2;
                         }
                     }
                 } else {
                     filesFailed[entry.Key.ToString()] = Tuple.Create(entry.Value.Item1, entry.Value.Item2);
-                    totalBitsToGets += (long)entry.Value.Item2;
+                    totalBytesToGet += (long)entry.Value.Item2;
                 }
             }
         }
@@ -427,9 +427,9 @@ public class HashCheck : MonoBehaviour {
             installerMode = "download files";
         } else {
             debugLog("Checking Hash - SUCCESS, nothing to do");
-            StreamWriter iniWriter = new StreamWriter("hc.dat", false);
-            iniWriter.WriteLine("1");
-            iniWriter.Close();
+            StreamWriter hcDatWriter = new StreamWriter("hc.dat", false);
+            hcDatWriter.WriteLine("1");
+            hcDatWriter.Close();
             installerMode = "ready";
         }
 
@@ -485,7 +485,7 @@ public class HashCheck : MonoBehaviour {
                         var newHash = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToLowerInvariant();
                         if (newHash == hash) {
                             success.Add(filesToDownload[0]);
-                            totalBitsGotten += (long)filesFromHashfile[filesToDownload[0]].Item2;
+                            totalBytesGotten += (long)filesFromHashfile[filesToDownload[0]].Item2;
                             filesToDownload.Remove(filesToDownload[0]);
                         } else {
                             debugLog("Downloading Files - Hash check failed on file (" + filesToDownload[0] + ")");
@@ -722,19 +722,19 @@ public class HashCheck : MonoBehaviour {
                 setUI("no version available");
             }
             long totalFileSize = filesToDownload.Count < 1 ? 0 : (long)filesFromHashfile[filesToDownload[0]].Item2;
-            currentBits = filewww != null ? (long)Math.Round(filewww.downloadProgress * totalFileSize) : 0;
+            currentBytes = filewww != null ? (long)Math.Round(filewww.downloadProgress * totalFileSize) : 0;
             if (filewww != null) {
                 fileProgressBarParent.SetActive(true);
                 overallProgressBarParent.SetActive(true);
-                long totalDownloadSize = totalBitsToGets;
+                long totalDownloadSize = totalBytesToGet;
                 if (totalDownloadSize > 0) {
-                    overallProgressText.text = Math.Round((((float)totalBitsGotten + (float)currentBits) / totalDownloadSize) * 100).ToString() + "%";
+                    overallProgressText.text = Math.Round((((float)totalBytesGotten + (float)currentBytes) / totalDownloadSize) * 100).ToString() + "%";
                 }
 
                 if (filewww.downloadProgress < (float)1 && currentFile != "") {
                     filenameTextbox.text = currentFile.Substring(2);
                     fileProgressBar.GetComponent<GuiProgressBarUI>().Value = filewww != null ? filewww.downloadProgress : 0;
-                    overallProgressBar.GetComponent<GuiProgressBarUI>().Value = totalBitsToGets > 0 ? ((float)totalBitsGotten + (float)currentBits) / (float)totalBitsToGets : 0;
+                    overallProgressBar.GetComponent<GuiProgressBarUI>().Value = totalBytesToGet > 0 ? ((float)totalBytesGotten + (float)currentBytes) / (float)totalBytesToGet : 0;
                 } else {
                     fileProgressBarParent.SetActive(false);
                     overallProgressBarParent.SetActive(false);
