@@ -11,7 +11,7 @@ public class ElnovexPopupExample : MonoBehaviour {
         ElnovexSingleton<PopupManager>.instance.ShowPopup("This is a simple popup.\n\nJust provide the text you want to display to the PopupManager.");
     }
     public void OneButtonCustomPressed() {
-        ElnovexSingleton<PopupManager>.instance.ShowPopup("This is a one button popup.\n\nProvide the text to display and custom button text.", "Alright!", (UnityAction<int>)null);
+        ElnovexSingleton<PopupManager>.instance.ShowPopup("This is a one button popup.\n\nProvide the text to display and custom button text.", "Alright!", null);
     }
     public void HighlightPressed() {
         ElnovexSingleton<PopupManager>.instance.ShowPopup("This is an example of <color=highlight>built-in highlight text</color>.\n\nChange the highlight color in the PopupManager component.");

@@ -375,7 +375,7 @@ public class HashCheck : MonoBehaviour {
                     continue;
                 }
                 hashFileLines++;
-                filesFromHashfile[parts[0]] = Tuple.Create(parts[1].ToString(), Convert.ToInt64(parts[2]));
+                filesFromHashfile[parts[0]] = Tuple.Create(parts[1], Convert.ToInt64(parts[2]));
             }
         }
         installerMode = "check hash";
@@ -402,22 +402,22 @@ public class HashCheck : MonoBehaviour {
         foreach (KeyValuePair<string, Tuple<string, long>> entry in filesFromHashfile) {
             total++;
             using (var md5 = MD5.Create()) {
-                if (File.Exists(entry.Key.ToString())) {
-                    using (var stream = File.OpenRead(entry.Key.ToString())) {
-                        currentHashFile = entry.Key.ToString();
+                if (File.Exists(entry.Key)) {
+                    using (var stream = File.OpenRead(entry.Key)) {
+                        currentHashFile = entry.Key;
                         String hash = entry.Value.Item1;
                         var newHash = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToLowerInvariant();
                         if (newHash == hash) {
-                            success.Add(entry.Key.ToString());
+                            success.Add(entry.Key);
                         } else {
-                            debugLog("Checking Hash - File Failed (" + entry.Key.ToString() + ")");
-                            filesFailed[entry.Key.ToString()] = Tuple.Create(entry.Value.Item1, entry.Value.Item2);
-                            totalBytesToGet += (long)entry.Value.Item2;
+                            debugLog("Checking Hash - File Failed (" + entry.Key + ")");
+                            filesFailed[entry.Key] = Tuple.Create(entry.Value.Item1, entry.Value.Item2);
+                            totalBytesToGet += entry.Value.Item2;
                         }
                     }
                 } else {
-                    filesFailed[entry.Key.ToString()] = Tuple.Create(entry.Value.Item1, entry.Value.Item2);
-                    totalBytesToGet += (long)entry.Value.Item2;
+                    filesFailed[entry.Key] = Tuple.Create(entry.Value.Item1, entry.Value.Item2);
+                    totalBytesToGet += entry.Value.Item2;
                 }
             }
         }
@@ -442,12 +442,12 @@ public class HashCheck : MonoBehaviour {
         foreach (KeyValuePair<string, Tuple<string, long>> entry in filesFailed) {
             bool Exists = false;
             foreach (string strCurrent in filesToDownload) {
-                if (strCurrent == entry.Key.ToString()) {
+                if (strCurrent == entry.Key) {
                     Exists = true;
                 }
             }
             if (!Exists) {
-                filesToDownload.Add(entry.Key.ToString());
+                filesToDownload.Add(entry.Key);
             }
         }
         debugLog("Files added to download");
@@ -476,7 +476,7 @@ public class HashCheck : MonoBehaviour {
                 errors++;
             } else {
                 byte[] results = filewww.downloadHandler.data;
-                File.WriteAllBytes(filesToDownload[0].ToString(), results);
+                File.WriteAllBytes(filesToDownload[0], results);
             }
             using (var md5 = MD5.Create()) {
                 if (File.Exists(filesToDownload[0])) {
@@ -485,7 +485,7 @@ public class HashCheck : MonoBehaviour {
                         var newHash = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "").ToLowerInvariant();
                         if (newHash == hash) {
                             success.Add(filesToDownload[0]);
-                            totalBytesGotten += (long)filesFromHashfile[filesToDownload[0]].Item2;
+                            totalBytesGotten += filesFromHashfile[filesToDownload[0]].Item2;
                             filesToDownload.Remove(filesToDownload[0]);
                         } else {
                             debugLog("Downloading Files - Hash check failed on file (" + filesToDownload[0] + ")");
@@ -661,7 +661,7 @@ public class HashCheck : MonoBehaviour {
         if (installerEnabled || noInternet) {
             versionText.text = float.Parse(localVersion, System.Globalization.CultureInfo.InvariantCulture) >= 0 ? "v"+localVersion : "";
 
-            if ((changedImage) < Time.realtimeSinceStartup - (10)) {
+            if (changedImage < Time.realtimeSinceStartup - 10) {
                 if (curImage == 1) {
                     bgPanel.GetComponent<Image>().sprite = secondImage;
                 } else if (curImage == 2) {
@@ -721,7 +721,7 @@ public class HashCheck : MonoBehaviour {
             } else if (installerMode == "no version available") {
                 setUI("no version available");
             }
-            long totalFileSize = filesToDownload.Count < 1 ? 0 : (long)filesFromHashfile[filesToDownload[0]].Item2;
+            long totalFileSize = filesToDownload.Count < 1 ? 0 : filesFromHashfile[filesToDownload[0]].Item2;
             currentBytes = filewww != null ? (long)Math.Round(filewww.downloadProgress * totalFileSize) : 0;
             if (filewww != null) {
                 fileProgressBarParent.SetActive(true);
@@ -731,10 +731,10 @@ public class HashCheck : MonoBehaviour {
                     overallProgressText.text = Math.Round((((float)totalBytesGotten + (float)currentBytes) / totalDownloadSize) * 100).ToString() + "%";
                 }
 
-                if (filewww.downloadProgress < (float)1 && currentFile != "") {
+                if (filewww.downloadProgress < 1 && currentFile != "") {
                     filenameTextbox.text = currentFile.Substring(2);
                     fileProgressBar.GetComponent<GuiProgressBarUI>().Value = filewww != null ? filewww.downloadProgress : 0;
-                    overallProgressBar.GetComponent<GuiProgressBarUI>().Value = totalBytesToGet > 0 ? ((float)totalBytesGotten + (float)currentBytes) / (float)totalBytesToGet : 0;
+                    overallProgressBar.GetComponent<GuiProgressBarUI>().Value = totalBytesToGet > 0 ? ((float)totalBytesGotten + (float)currentBytes) / totalBytesToGet : 0;
                 } else {
                     fileProgressBarParent.SetActive(false);
                     overallProgressBarParent.SetActive(false);
@@ -743,7 +743,7 @@ public class HashCheck : MonoBehaviour {
                 fileProgressBarParent.SetActive(false);
                 overallProgressBarParent.SetActive(false);
             }
-            guiBar.GetComponent<GuiProgressBarUI>().Value = (float)success.Count / (float)hashFileLines;
+            guiBar.GetComponent<GuiProgressBarUI>().Value = (float)success.Count / hashFileLines;
             if (Math.Floor((float)success.Count / hashFileLines * 100) < 100) {
                 guiBarPerc.GetComponent<Text>().text = (Math.Floor((float)success.Count / hashFileLines * 100)).ToString() + "%";
             }
